@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using DNA.Utils.Forms;
 
 namespace DNA.Forms
 {
