@@ -10,16 +10,15 @@ namespace DNA
     /// </summary>
     public static class Settings
     {
-        public static string ConfigFile => Disk.MapPath("config.json", true);
-
         /// <summary>
         /// The value under key turned into T, or default(T) when there is no file or no key.
         /// </summary>
         public static T GetConfigValue<T>(string key)
         {
-            if (!File.Exists(ConfigFile))
+            var file = Disk.MapPath("config.json", true);
+            if (!File.Exists(file))
                 return default(T);
-            var token = JObject.Parse(File.ReadAllText(ConfigFile))[key];
+            var token = JObject.Parse(File.ReadAllText(file))[key];
             return token == null ? default(T) : token.ToObject<T>();
         }
     }

@@ -24,6 +24,11 @@ namespace DNA.Forms
 
         private void Updater_Load(object sender, EventArgs e)
         {
+            if (!ForceUpdate && !Utils.SimpleUpdater.NeedsUpdating())
+            {
+                this.Close();
+                return;
+            }
             string outputFile, extracted;
             // The two paths written here are the ones passed to Extract and PostExtraction below.
             webClient = Utils.SimpleUpdater.UpdatePrep(out outputFile, out extracted);
@@ -64,9 +69,9 @@ namespace DNA.Forms
             Updater f = new Updater();
             f.ForceUpdate = forceUpdate;
             if (modal)
-                f.Show();
-            else
                 f.ShowDialog();
+            else
+                f.Show();
 
         }
 
