@@ -40,9 +40,9 @@ namespace DNA.Utils {
                 // This reads CommandLineProcessor.Commands, so the outcome depends on which
                 // commands were registered before this one.
                 var s = CommandLineProcessor.Commands.SelectMany(o => o.aliases);
-                if (s.Contains(trunc)) {
+                if (s.Contains($"-{trunc}")) {
                     trunc = trunc.ToUpper();
-                    if (!s.Contains(trunc)) {
+                    if (!s.Contains($"-{trunc}")) {
                         aliases.Add($"-{trunc}");
                     }
                 } else {

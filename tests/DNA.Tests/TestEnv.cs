@@ -47,7 +47,7 @@ namespace DNA.Tests
 
         public static int RunExample(string dir, string arguments, string exe = "Example.exe")
         {
-            var start = new ProcessStartInfo("mono", $"{exe} {arguments}") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true };
+            var start = new ProcessStartInfo("mono", $"{exe} {arguments}") { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = System.Text.Encoding.UTF8 };
             using (var process = Process.Start(start))
             {
                 process.StandardOutput.ReadToEnd();
