@@ -127,11 +127,6 @@ namespace DNA.IO
 
                 switch (reader.WireType)  //read the string data that follows the two variables above, and add it to the list to return
                 {
-                    // Varint, Fixed32, Fixed64 and StartGroup fields break without reading or
-                    // skipping their payload, so the value bytes are left in the reader when the
-                    // next field header is read.
-                    case (WireType.Variant):
-                        break;
                     case (WireType.String):
                         // Length-delimited fields are read as text, which also applies to embedded
                         // messages and packed fields of that wire type.
@@ -142,14 +137,9 @@ namespace DNA.IO
                         var translated = stringvalue.Split(new string[] { "\u0012" }, StringSplitOptions.None).ToList();
                         translatedList.AddRange(translated);
                         break;
-                    case (WireType.Fixed32):
-                        break;
-                    case (WireType.Fixed64):
-                        break;
-                    case (WireType.StartGroup):
-                        break;
                     default:
-                        // Only wire types not listed above, such as EndGroup, are skipped here.
+                        // Every other wire type, Varint, Fixed32, Fixed64 and groups among them, has
+                        // its value skipped, so the next field header is read where it starts.
                         reader.SkipField();
                         break;
                 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using DefLogs;
 using DNA.IO;
 using DNA.Utils;
@@ -76,20 +77,21 @@ namespace DNA.Tests
         }
 
         [Fact]
-        public void SetupPrintsTheStatusWithTheRealBuildDate()
+        public void SetupPrintsTheStatusWithTheHostsRealBuildDate()
         {
             var dir = UseLogDirectory();
             Log.Setup(true, false);
             Log.Flush();
-
-            var dll = typeof(Log).Assembly.Location;
-            var written = File.GetLastWriteTime(dll);
-            Assert.InRange(DNA.Environment.GetLinkerTime(typeof(Log).Assembly), written.AddMinutes(-10), written.AddMinutes(1));
             var text = ReadLog(dir, "Default");
             Assert.Contains($"Assembly Build Date: {Log.AssemblyBuildDate}", text);
-            Assert.True(Log.AssemblyBuildDate > new DateTime(2020, 1, 1));
             Assert.Contains("Admin: ", text);
             Assert.Contains("Uptime: ", text);
+
+            var example = TestEnv.CopyExample();
+            Assert.Equal(0, TestEnv.RunExample(example, ""));
+            var printed = DateTime.Parse(Regex.Match(TestEnv.ExampleLog(example), "Assembly Build Date: (.*?), V:").Groups[1].Value);
+            var written = File.GetLastWriteTime(Path.Combine(TestEnv.ExampleDir, "Example.exe"));
+            Assert.InRange(printed, written.AddMinutes(-10), written.AddMinutes(1));
         }
 
         [Fact]
