@@ -46,6 +46,8 @@ namespace DNA.Tests
             Assert.Contains("Showing Help", log);
             Assert.Contains("--install", log);
             Assert.DoesNotContain("--postbuild", log);
+            var serviceLog = Directory.GetFiles(Path.Combine(dir, "Logs"), "ServiceLog_*.log").Single();
+            Assert.Contains("Log File Path [Default]: " + Path.Combine(dir, "Logs"), File.ReadAllText(serviceLog));
         }
 
         [Fact]
