@@ -32,12 +32,12 @@ namespace DNA.Tests
         public void TimedDictionaryHidesAndDropsExpiredEntries()
         {
             var dictionary = new TimedDictionary<string, int>();
-            dictionary.Add("short", 1, 50.0);
-            dictionary.Add("gone", 2, DateTime.Now.AddMilliseconds(50));
-            dictionary.Add("other", 3, TimeSpan.FromMilliseconds(50));
+            dictionary.Add("short", 1, 300.0);
+            dictionary.Add("gone", 2, DateTime.Now.AddMilliseconds(300));
+            dictionary.Add("other", 3, TimeSpan.FromMilliseconds(300));
             dictionary.Add("long", 4);
             Assert.True(dictionary.ContainsKey("short"));
-            Thread.Sleep(100);
+            Thread.Sleep(400);
             Assert.Equal(new[] { 4 }, dictionary.Values);
             Assert.False(dictionary.TryGetValue("short", out _));
             Assert.Equal(4, dictionary.Count);

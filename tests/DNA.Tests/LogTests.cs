@@ -53,6 +53,8 @@ namespace DNA.Tests
             Assert.DoesNotContain("an error", main);
             Assert.Contains("[ERR]", ReadLog(dir, "Errors"));
             Assert.Contains("from a registered source file", ReadLog(dir, "Registered"));
+            Log.O("flushed by the timer");
+            Assert.True(TestEnv.WaitFor(() => ReadLog(dir, "Default").Contains("flushed by the timer"), 5));
         }
 
         [Fact]
