@@ -79,13 +79,13 @@ namespace DNA {
             chars[0] = left;
             chars[chars.Length - 1] = right;
 
-            for(int i = 1; i < chars.Length - 1; i++) {
-                chars[i] = i > barSetting ? background : foreground;
-                int interval = (int)(BarCount / ColorGradient.Length);
-                if(i % interval == 0) {
-                    chars[i+1] = '^';
-                    chars[i+2] = ColorGradient[i % interval].ToString()[0];
+            int interval = (int)(BarCount / ColorGradient.Length);
+            for(int i = 1, slot = 0; i < chars.Length - 1; slot++) {
+                if(slot % interval == 0 && slot / interval < ColorGradient.Length) {
+                    chars[i++] = '^';
+                    chars[i++] = ColorGradient[slot / interval].ToString()[0];
                 }
+                chars[i++] = slot >= barSetting ? background : foreground;
             }
             return new string(chars);
         }

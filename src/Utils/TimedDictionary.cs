@@ -171,7 +171,7 @@ namespace DNA.Utils
         public V ForceGet(K key)
         {
             Tuple<V, DateTime> v = this.internalDict[key];
-            if (v.Item2 > DateTime.Now)
+            if (v.Item2 <= DateTime.Now)
                 this.internalDict.Remove(key);
             return v.Item1;
         }

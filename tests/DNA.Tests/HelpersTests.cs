@@ -48,6 +48,11 @@ namespace DNA.Tests
             Assert.Equal(new[] { "long" }, dictionary.Select(p => p.Key));
             Assert.True(dictionary.Contains(new KeyValuePair<string, int>("long", 4)));
             Assert.Equal(4, dictionary["long"]);
+            Assert.Equal(4, dictionary.ForceGet("long"));
+            Assert.True(dictionary.ContainsKey("long"));
+            dictionary.Add("old", 5, DateTime.Now.AddMinutes(-1));
+            Assert.Equal(5, dictionary.ForceGet("old"));
+            Assert.Equal(1, dictionary.Count);
         }
 
         [Fact]
@@ -67,11 +72,15 @@ namespace DNA.Tests
             Assert.False(meter.Increment(5));
             Assert.Equal("50%", meter.ToString());
             Assert.Equal("[#####-----]", meter.DrawBar());
+            Assert.Equal("[^4##^5##^6#-^7--^8--]", meter.DrawBarColoured());
             Assert.Null(meter.GetDuration());
             Assert.True(meter.Increment(20));
             Assert.Equal("[##########]", meter.DrawBar());
             Assert.NotNull(meter.GetDuration());
             Assert.Equal(TimeSpan.Zero, meter.GetTimeLeft());
+            var uneven = new ConsoleMeter(16, 16);
+            uneven.Increment(8);
+            Assert.Equal("[^4###^5###^6##-^7---^8----]", uneven.DrawBarColoured());
         }
 
         [Fact]
