@@ -74,12 +74,13 @@ namespace DNA {
         public string DrawBarColoured(char foreground = '#', char background = '-', char left = '[', char right = ']') {
             double percent = GetPercentage();
             int barSetting = (int)(BarCount * (percent / 100.0));
-            // Extra room is added for a two-character colour code for each gradient step.
-            char[] chars = new char[(int)(BarCount + 2.0 + ColorGradient.Length*2)];
+            // Extra room is added for a two-character colour code for each gradient step; a bar
+            // with fewer slots than steps has one step a slot.
+            char[] chars = new char[(int)(BarCount + 2.0 + Math.Min(BarCount, ColorGradient.Length)*2)];
             chars[0] = left;
             chars[chars.Length - 1] = right;
 
-            int interval = (int)(BarCount / ColorGradient.Length);
+            int interval = Math.Max(1, (int)(BarCount / ColorGradient.Length));
             for(int i = 1, slot = 0; i < chars.Length - 1; slot++) {
                 if(slot % interval == 0 && slot / interval < ColorGradient.Length) {
                     chars[i++] = '^';

@@ -119,10 +119,10 @@ namespace DefLogs {
                 // host application. GetEntryAssembly can be null, for example under some hosts, so
                 // the executing assembly is the final fallback.
                 if(t.Title == "DNA") {
-                    t = a.GetCustomAttribute<AssemblyTitleAttribute>();
                     a = Assembly.GetCallingAssembly();
+                    t = a.GetCustomAttribute<AssemblyTitleAttribute>();
                 }
-                if(t.Title == "DNA") a = Assembly.GetEntryAssembly();
+                if(t?.Title == "DNA") a = Assembly.GetEntryAssembly();
                 if(a == null) a = Assembly.GetExecutingAssembly();
                 AssemblyBuildDate = DNA.Environment.GetLinkerTime(a, null);
                 appVersion = a.GetName().Version.ToString();
@@ -212,8 +212,9 @@ namespace DefLogs {
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static string GetPluginName(String pluginCallerFilePath) {
-            // This lookup is not taken under CompiledFileLogLookupLock.
-            if(CompiledFileLogLookup.ContainsKey(pluginCallerFilePath)) return CompiledFileLogLookup[pluginCallerFilePath];
+            lock(CompiledFileLogLookupLock) {
+                if(CompiledFileLogLookup.ContainsKey(pluginCallerFilePath)) return CompiledFileLogLookup[pluginCallerFilePath];
+            }
             return "Default";
         }
 
@@ -248,26 +249,39 @@ namespace DefLogs {
                 LogQueue.Clear();
             }
             // Each Origin goes to its own file. Message already carries its own timestamp and
-            // prefix.
+            // prefix. A group whose file cannot be written goes back to the queue for the next
+            // flush, the other groups still go out, and the first failure is thrown at the end.
             var groups = LogQueueObjects.GroupBy(o => o.Origin).ToList();
+            Exception failure = null;
             foreach(var logGroup in groups) {
-                var filepath = GetLogFileName(logGroup.Key);
-                var printmessages = logGroup.Select(o => o.Message).ToArray();
-                if(printmessages != null && printmessages.Length > 0) {
-                    lock(logLock) {
-                        // logLock keeps this append from overlapping with other writes through
-                        // this helper. AppendAllLines creates the file if it is missing.
-                        File.AppendAllLines(filepath, printmessages);
+                try {
+                    var filepath = GetLogFileName(logGroup.Key);
+                    var printmessages = logGroup.Select(o => o.Message).ToArray();
+                    if(printmessages != null && printmessages.Length > 0) {
+                        lock(logLock) {
+                            // logLock keeps this append from overlapping with other writes through
+                            // this helper. AppendAllLines creates the file if it is missing.
+                            File.AppendAllLines(filepath, printmessages);
+                        }
                     }
+                } catch(Exception e) {
+                    lock(LogQueueLock) LogQueue.InsertRange(0, logGroup);
+                    failure = failure ?? e;
+                    continue;
                 }
 
-                // Reading this property makes the first flush try to load the GELF endpoint from
-                // config.
-                if(GELF.GELFServerAddress != null) {
-                    var gelfObjects = logGroup.Select(o => GELF.Build(o));
-                    foreach(var gelfObject in gelfObjects) gelfObject.Send();
+                try {
+                    // Reading this property makes the first flush try to load the GELF endpoint
+                    // from config.
+                    if(GELF.GELFServerAddress != null) {
+                        var gelfObjects = logGroup.Select(o => GELF.Build(o));
+                        foreach(var gelfObject in gelfObjects) gelfObject.Send();
+                    }
+                } catch(Exception e) {
+                    failure = failure ?? e;
                 }
             }
+            if(failure != null) ExceptionDispatchInfo.Capture(failure).Throw();
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -509,7 +523,7 @@ namespace DefLogs {
         public string host = null;
         public string short_message = null;
         public string full_message = null;
-        public float? timestamp;
+        public double? timestamp;
         public int? level = 6;
         public string _serviceversion = null;
         public string _origin = null;
@@ -574,7 +588,7 @@ namespace DefLogs {
                 _filename = lqo._filename,
                 _line = lqo._line.Value != 0 ? (lqo._line.ToString()) : null,
                 _origin = lqo.Origin,
-                timestamp = (int)lqo._date.Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds
+                timestamp = (int)lqo._date.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds
             };
         }
 

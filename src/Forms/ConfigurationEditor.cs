@@ -45,9 +45,10 @@ namespace DNA.Forms
         /// <summary>
         /// With isList the object is shown as a list box with add and remove buttons, and the
         /// selected item is edited on the right. Field rows are still created but are not placed on
-        /// the panel.
+        /// the panel. storeBack runs after each edit of Obj, to store a boxed struct back where it
+        /// was read from.
         /// </summary>
-        public void ParseObject(object Obj, Control leftPanel, Control rightPanel, bool isList = false)
+        public void ParseObject(object Obj, Control leftPanel, Control rightPanel, bool isList = false, Action storeBack = null)
         {
             var index = 0;
 
@@ -88,7 +89,7 @@ namespace DNA.Forms
                         // changes SelectedItem.
                         listBoxOptional.Items.Remove(listBoxOptional.SelectedItem);
                         // Clears the right panel so a removed item is no longer being edited.
-                        rightPanel.Controls.Clear();
+                        while (rightPanel.Controls.Count > 0) rightPanel.Controls[0].Dispose();
                     }
                 };
                 listBoxOptional.SelectedIndexChanged += (sender, e) =>
@@ -100,7 +101,7 @@ namespace DNA.Forms
                          var selectedIndex = ((System.Collections.IList)Obj).IndexOf(listBoxOptional.SelectedItem);
                          var newObj = ((System.Collections.IList)Obj)[selectedIndex];
 
-                         rightPanel.Controls.Clear();
+                         while (rightPanel.Controls.Count > 0) rightPanel.Controls[0].Dispose();
                          var split = CreatePanel();
                          rightPanel.Controls.Add(split);
 
@@ -116,8 +117,9 @@ namespace DNA.Forms
                 if (Obj is System.Collections.IList)
                 {
 
+                    // A list box takes no null item, so null elements are not listed.
                     foreach (var o in (System.Collections.IList)Obj)
-                        listBoxOptional.Items.Add(o);
+                        if (o != null) listBoxOptional.Items.Add(o);
                 }
                 buttonRemove.Left = buttonAdd.Width;
                 listBoxOptional.Top = buttonAdd.Height;
@@ -175,6 +177,7 @@ namespace DNA.Forms
                                 overrideValue = (string)PostProcessFunctions[propPostProcess]?.Invoke(input, field.Key, Obj);
 
                         BindInputToObject(input as TextBox, field.Key, Obj, overrideValue);
+                        storeBack?.Invoke();
                         // Reapplied because BindInputToObject recolours the background, which
                         // would reveal the text again.
                         if (propMask)
@@ -189,7 +192,7 @@ namespace DNA.Forms
                     input = new Button() { Text = "[" + field.Key + "] -->" };
                     input.Click += (sender, e) =>
                     {
-                        rightPanel.Controls.Clear();
+                        while (rightPanel.Controls.Count > 0) rightPanel.Controls[0].Dispose();
                         // Re-read at click time because the value captured while building is stale
                         // once an earlier click has created it.
                         var allFields = GetFields(Obj);
@@ -214,6 +217,7 @@ namespace DNA.Forms
                             var safeVal = nv == null ? null : Convert.ChangeType(nv, underlyingType1);
 
                             fieldinCOnfig.SetValue(Obj, safeVal);
+                            storeBack?.Invoke();
                             value = nv;
                         }
 
@@ -234,6 +238,7 @@ namespace DNA.Forms
                     input.TextChanged += (sender, e) =>
                     {
                         BindInputToObject(input as TextBox, field.Key, Obj);
+                        storeBack?.Invoke();
                     };
 
                 }
@@ -246,6 +251,7 @@ namespace DNA.Forms
                     input.Click += (sender, e) =>
                     {
                         Obj.GetType().GetField(field.Key).SetValue(Obj, (input as CheckBox).Checked);
+                        storeBack?.Invoke();
                     };
 
                 }
@@ -256,7 +262,7 @@ namespace DNA.Forms
                     input = new Button() { Text = field.Key + " -->" };
                     input.Click += (sender, e) =>
                     {
-                        rightPanel.Controls.Clear();
+                        while (rightPanel.Controls.Count > 0) rightPanel.Controls[0].Dispose();
                         var allFields = GetFields(Obj);
                         var valueObjectMapped = allFields[field.Key];
                         var value = valueObjectMapped.Value;
@@ -276,14 +282,20 @@ namespace DNA.Forms
                             var safeVal = nv == null ? null : Convert.ChangeType(nv, underlyingType1);
 
                             fieldinCOnfig.SetValue(Obj, safeVal);
+                            storeBack?.Invoke();
                             value = nv;
                         }
 
                         var info = value ?? Activator.CreateInstance(type);
 
 
-
-                        ParseObject(info, split.Panel1, split.Panel2, false);
+                        // A struct arrives as a boxed copy, so each edit of it is stored back into
+                        // this field, and on up through any struct that holds it.
+                        ParseObject(info, split.Panel1, split.Panel2, false, !type.IsValueType ? (Action)null : () =>
+                        {
+                            Obj.GetType().GetField(field.Key).SetValue(Obj, info);
+                            storeBack?.Invoke();
+                        });
 
 
                     };

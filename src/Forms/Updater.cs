@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
 using System.Net;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -10,7 +11,7 @@ namespace DNA.Forms
 {
     /// <summary>
     /// Shows download progress, then extracts and installs the update on a worker thread, and
-    /// closes once installation returns.
+    /// closes once installation returns or the update fails.
     /// </summary>
     public class Updater : Form
     {
@@ -42,20 +43,33 @@ namespace DNA.Forms
             };
             webClient.DownloadFileCompleted += (s, e2) =>
             {
+                webClient.Dispose();
                 // Extraction and installation run on a pool thread so the window keeps repainting.
                 // Every control update is routed through InvokeIfRequired.
                 _ = Task.Run(() =>
                 {
-                    UpdaterProgressBar.InvokeIfRequired(() => { UpdaterProgressBar.SetState(3); ProgressLabel.Text = "Extracting"; });
-                    Utils.SimpleUpdater.Extract(outputFile, extracted);
-                    UpdaterProgressBar.InvokeIfRequired(() => { UpdaterProgressBar.SetState(2); ProgressLabel.Text = "Installing"; });
+                    try
+                    {
+                        // A failed or cancelled download, or an archive that does not extract,
+                        // installs nothing.
+                        if (e2.Error != null || e2.Cancelled)
+                            throw e2.Error ?? new OperationCanceledException();
+                        UpdaterProgressBar.InvokeIfRequired(() => { UpdaterProgressBar.SetState(3); ProgressLabel.Text = "Extracting"; });
+                        if (!Utils.SimpleUpdater.Extract(outputFile, extracted))
+                            throw new InvalidDataException($"{outputFile} could not be extracted.");
+                        UpdaterProgressBar.InvokeIfRequired(() => { UpdaterProgressBar.SetState(2); ProgressLabel.Text = "Installing"; });
 
-                    Utils.SimpleUpdater.PostExtraction(extracted);
+                        Utils.SimpleUpdater.PostExtraction(extracted);
+                    }
+                    catch (Exception ex)
+                    {
+                        DefLogs.Log.E($"Update failed: {ex.Message}");
+                    }
 
                     this.InvokeIfRequired(() =>
                     {
-                        // Reached only after PostExtraction returns; if it throws, the window
-                        // stays open.
+                        // Reached once installation returns or the update fails, which is logged,
+                        // so the program goes on either way.
                         this.Close();
                     });
                 });

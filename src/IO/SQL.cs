@@ -237,20 +237,21 @@ namespace DNA.IO
             {JTokenType.TimeSpan, "DateTime?" } //TimeSpan
         };
 
-        public static string GetCSharpClass(string className, string query, string DBType = "MSSQL", bool acessors = true, bool hideWarnings = true)
+        public static string GetCSharpClass(string className, string query, string DBType = "Oracle", bool acessors = true, bool hideWarnings = true)
         {
             return GetCSharpClass(className, query, null, DBType, acessors, hideWarnings);
         }
 
         public static string GetCSharpClass(string className, string query, string table, string DBType = "MSSQL", bool acessors = true, bool hideWarnings = true)
         {
-            // A null table selects the Oracle overload even though DBType defaults to MSSQL here.
+            // A null table selects the Oracle overload, the one the overload without a table uses.
             string json = table == null ? GetJSON(query, DBType) : GetJSON(query, table, DBType);
             List<JObject> test = JsonConvert.DeserializeObject<List<JObject>>(json);
 
             Dictionary<string, string> cSharpProperties = new Dictionary<string, string>();
+            HashSet<string> typedFromNull = new HashSet<string>();
             // Every row is examined so that a column that is null in one row can still be typed
-            // from another, but the first row seen for a column decides its type.
+            // from another; otherwise the first row seen for a column decides its type.
             for (int i = 0; i < test.Count; i++)
             {
                 foreach (JToken child in test[i].Children())
@@ -262,14 +263,18 @@ namespace DNA.IO
                     // For example a column ID holding 5 with accessors produces "public int ID {
                     // get; set; }".
                     var prop = $"public {TokenConversion[typeFull.Type]} {path}{(acessors ? " { get; set; }" : ";")}";
-                    if (cSharpProperties.ContainsKey(path))
+                    if (cSharpProperties.ContainsKey(path) && !typedFromNull.Remove(path))
                     {
                         // A later row with a different type for the same column only logs a
                         // warning, and only when hideWarnings is false; the first type is kept.
                         if (!hideWarnings && cSharpProperties[path] != prop)
                             Log.W($"Warning, unable to determine correct type for key: {path}");
                     }
-                    else cSharpProperties.Add(path, prop);
+                    else
+                    {
+                        cSharpProperties[path] = prop;
+                        if (typeFull.Type == JTokenType.Null) typedFromNull.Add(path);
+                    }
 
                 }
             }

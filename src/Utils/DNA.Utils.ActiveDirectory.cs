@@ -16,10 +16,9 @@ namespace DNA.Utils {
                 domainAndUsername = Domain + @"\" + Username;
             else
                 domainAndUsername = Username;
-            DirectoryEntry entry = new DirectoryEntry("LDAP://" + Server, domainAndUsername, Password);
-
+            using (DirectoryEntry entry = new DirectoryEntry("LDAP://" + Server, domainAndUsername, Password))
+            using (DirectorySearcher search = new DirectorySearcher(entry))
             try {
-                DirectorySearcher search = new DirectorySearcher(entry);
                 search.Filter = "(SAMAccountName=" + EscapeLdapFilterValue(Username) + ")";
                 search.PropertiesToLoad.Add("cn");
                 // The bind with these credentials happens here. Bad credentials usually throw and

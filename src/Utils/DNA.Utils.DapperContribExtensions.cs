@@ -12,8 +12,11 @@ namespace DNA.Utils {
         public static long Upsert<T>(this IDbConnection connection, T entityToUpdate, IDbTransaction transaction = null, int? commandTimeout = null) where T : class {
             if (entityToUpdate == null) return 0;
             long Count = connection.Update(entityToUpdate, transaction, commandTimeout) ? 1 : 0;
-            if (Count == 0)
-                Count = connection.Insert(entityToUpdate, transaction, commandTimeout);
+            if (Count == 0) {
+                // Insert returns the new row's key, not a count.
+                connection.Insert(entityToUpdate, transaction, commandTimeout);
+                Count = 1;
+            }
             return Count;
         }
         /// <summary>

@@ -18,10 +18,11 @@ namespace DNA.Utils {
             int width = rect.right - rect.left;
             int height = rect.bottom - rect.top;
 
-            Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-            Graphics graphics = Graphics.FromImage(bmp);
-            graphics.CopyFromScreen(rect.left, rect.top, 0, 0, new Size(width, height), CopyPixelOperation.SourceCopy);
-            return ImageToByteMS(bmp);
+            using (Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb))
+            using (Graphics graphics = Graphics.FromImage(bmp)) {
+                graphics.CopyFromScreen(rect.left, rect.top, 0, 0, new Size(width, height), CopyPixelOperation.SourceCopy);
+                return ImageToByteMS(bmp);
+            }
         }
         /// <summary>
         /// The output format follows the image's own format. ImageToByteMS always gives PNG.

@@ -41,9 +41,10 @@ namespace DNA.Utils {
         /// Returns cmd's exit code, which is the exit code of the last command it ran.
         /// </summary>
         public static int CmdRunWait(string cmdCommand) {
-            Process proc = CmdRun(cmdCommand);
-            proc.WaitForExit();
-            return proc.ExitCode;
+            using (Process proc = CmdRun(cmdCommand)) {
+                proc.WaitForExit();
+                return proc.ExitCode;
+            }
         }
 
         public static void TaskKill(string appname, bool wait = true) {

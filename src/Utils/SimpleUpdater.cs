@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using SharpCompress.Archives;
 
 namespace DNA.Utils
 {
@@ -93,15 +94,29 @@ namespace DNA.Utils
             {
                 string file;
                 string extracted;
-                var client = UpdatePrep(out file, out extracted);
+                // The download starts with no synchronization context, so its completion is not
+                // posted to a UI thread that is waiting below.
+                var context = System.Threading.SynchronizationContext.Current;
+                System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+                WebClient client;
+                try { client = UpdatePrep(out file, out extracted); }
+                finally { System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
                 var tr = new System.Threading.Tasks.Task(() => { });
+                System.ComponentModel.AsyncCompletedEventArgs result = null;
                 client.DownloadFileCompleted += (object sender, System.ComponentModel.AsyncCompletedEventArgs e) =>
                             {
+                                result = e;
                                 tr.RunSynchronously();
 
                             };
-                tr.Wait();
-                Extract(file, extracted);
+                // A download that ended before the handler was attached never runs tr, so the
+                // wait also ends once the client is idle.
+                while (!tr.Wait(100) && client.IsBusy) { }
+                client.Dispose();
+                // A failed or cancelled download leaves a missing or partial archive, which does
+                // not extract either.
+                if (result?.Error != null || result?.Cancelled == true || !Extract(file, extracted))
+                    return false;
                 PostExtraction(extracted);
             }
             catch(Exception e)
@@ -127,7 +142,7 @@ namespace DNA.Utils
                     File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), overwrite);
 
                 foreach (string folder in Directory.GetDirectories(source))
-                    result = CopyAllFiles(folder, Path.Combine(destination, Path.GetFileName(folder)), overwrite);
+                    result &= CopyAllFiles(folder, Path.Combine(destination, Path.GetFileName(folder)), overwrite);
             }
             catch (Exception e)
             {
@@ -148,23 +163,23 @@ namespace DNA.Utils
                     try
                     {
                         using (var fs = new FileStream(file, FileMode.Open))
-                        using (var archive = new ZipArchive(fs))
+                        using (var archive = ArchiveFactory.Open(fs))
                             foreach (var entry in archive.Entries)
                             {
                                 try
                                 {
-                                    var file_path = Path.GetFullPath(Path.Combine(output, entry.FullName));
+                                    var file_path = Path.GetFullPath(Path.Combine(output, entry.Key));
                                     FileAttributes file_attributes = new FileInfo(file_path).Attributes;
 
                                     Directory.CreateDirectory(new FileInfo(file_path).Directory.ToString());
 
-                                    if (new FileInfo(file_path).Directory.ToString() != file_path.TrimEnd('\\'))
+                                    if (!entry.IsDirectory)
                                     {
                                         if (file_path.StartsWith(output, StringComparison.Ordinal))
-                                            entry.ExtractToFile(file_path);
+                                            entry.WriteToFile(file_path);
                                     }
                                 }
-                                catch (Exception e) { }
+                                catch (Exception e) { return false; }
 
                             }
                     }

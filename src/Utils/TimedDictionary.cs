@@ -157,7 +157,7 @@ namespace DNA.Utils
             {
                 if (this.internalDict[item.Key].Item2 > DateTime.Now)
                 {
-                    if (this.internalDict[item.Key].Item1.Equals(item.Value))
+                    if (EqualityComparer<V>.Default.Equals(this.internalDict[item.Key].Item1, item.Value))
                     {
                         return true;
                     }

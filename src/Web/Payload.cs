@@ -31,7 +31,7 @@ namespace DNA.Web
         }
         public static Payload NotFound()
         {
-            return new Payload("", "application/json; charset=UTF-8") { ResponseCode = "404 FOUND",  Content = null };
+            return new Payload("", "application/json; charset=UTF-8") { ResponseCode = "404 Not Found",  Content = null };
         }
         public static Payload Unauthorized()
         {

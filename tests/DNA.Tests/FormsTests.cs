@@ -14,6 +14,7 @@ namespace DNA.Tests
     {
         public class Item { public string Label = "new"; }
         public class Inner { public double Ratio = 0.5; }
+        public struct Spot { public int X; }
         public class Config
         {
             public string Name = "Ann";
@@ -22,6 +23,7 @@ namespace DNA.Tests
             [ConfigEditor(Hidden = true)] public string Secret = "hidden";
             public List<Item> Items = new List<Item> { new Item { Label = "first" } };
             public Inner Nested = new Inner();
+            public Spot Place;
         }
 
         static IEnumerable<T> All<T>(Control root) where T : Control =>
@@ -60,6 +62,9 @@ namespace DNA.Tests
                 buttons.Single(b => b.Text == "Nested -->").PerformClick();
                 All<TextBox>(editor.RootSplit.Panel2).Single(b => b.Text == "0.5").Text = "0.25";
                 Assert.Equal(0.25, config.Nested.Ratio);
+                buttons.Single(b => b.Text == "Place -->").PerformClick();
+                All<TextBox>(editor.RootSplit.Panel2).Single(b => b.Text == "0").Text = "4";
+                Assert.Equal(4, config.Place.X);
 
                 editor.toolStripButton1.PerformClick();
                 Assert.Same(config, saved);

@@ -81,6 +81,9 @@ namespace DNA.Tests
             var uneven = new ConsoleMeter(16, 16);
             uneven.Increment(8);
             Assert.Equal("[^4###^5###^6##-^7---^8----]", uneven.DrawBarColoured());
+            var small = new ConsoleMeter(4, 3);
+            small.Increment(2);
+            Assert.Equal("[^4#^5-^6-]", small.DrawBarColoured());
         }
 
         [Fact]
@@ -165,7 +168,7 @@ namespace DNA.Tests
             Assert.Equal("", new Payload(new byte[] { 1 }).ContentType);
             var redirect = Payload.Redirect("/login");
             Assert.Equal(("302 FOUND", "/login"), (redirect.ResponseCode, redirect.ExtraHeaders.Single()));
-            Assert.Equal("404 FOUND", Payload.NotFound().ResponseCode);
+            Assert.Equal("404 Not Found", Payload.NotFound().ResponseCode);
             var unauthorized = Payload.Unauthorized();
             Assert.Equal("401 Unauthorized", unauthorized.ResponseCode);
             Assert.StartsWith("WWW-Authenticate: Basic", unauthorized.ExtraHeaders.Single());

@@ -58,6 +58,21 @@ namespace DNA.Tests
         }
 
         [Fact]
+        public void AFileThatCannotBeWrittenKeepsItsEntriesForTheNextFlush()
+        {
+            var dir = UseLogDirectory();
+            var blocked = Path.Combine(dir, string.Format(Log.logFileFormat, "Blocked", DateTime.Now.ToString("dd_MM_yyyy")));
+            Directory.CreateDirectory(blocked);
+            Log.O("kept for later", Group: "Blocked");
+            Log.O("written at once", Group: "Other");
+            Assert.ThrowsAny<Exception>(() => Log.Flush());
+            Assert.Contains("written at once", ReadLog(dir, "Other"));
+            Directory.Delete(blocked);
+            Log.Flush();
+            Assert.Contains("kept for later", ReadLog(dir, "Blocked"));
+        }
+
+        [Fact]
         public void MarkupColoursTheConsoleAndLeavesTheFileUnlessSaved()
         {
             var console = new StringWriter();
@@ -123,6 +138,8 @@ namespace DNA.Tests
                             if (((string)gelf["short_message"]).Contains(text)) levels[text] = (int)gelf["level"];
                     }
                     Assert.Equal(new[] { 6, 4, 3 }, new[] { levels["gelf info"], levels["gelf warning"], levels["gelf error"] });
+                    var date = new DateTime(2026, 7, 1, 12, 0, 1, DateTimeKind.Local);
+                    Assert.Equal(new DateTimeOffset(date).ToUnixTimeSeconds(), (long)GELF.Build(new LogQueueObject { Message = "m", _line = 1, _date = date }).timestamp);
                 }
                 finally
                 {

@@ -57,7 +57,8 @@ namespace DNA.Tests
             Assert.Equal("one", (string)JArray.Parse(SQL.GetJSON("select * from Rows order by ID"))[0]["Name"]);
 
             var code = SQL.GetCSharpClass("Row", "select * from Rows order by ID desc", DBType: "Oracle");
-            Assert.Equal("public class Row\n{\n\tpublic int ID { get; set; }\n\tpublic float Price { get; set; }\n\tpublic object Name { get; set; }\n}", code);
+            Assert.Equal("public class Row\n{\n\tpublic int ID { get; set; }\n\tpublic float Price { get; set; }\n\tpublic string Name { get; set; }\n}", code);
+            Assert.Equal(code, SQL.GetCSharpClass("Row", "select * from Rows order by ID desc"));
             Assert.Contains("public string Name;", SQL.GetCSharpClass("Row", "select * from Rows order by ID", DBType: "Oracle", acessors: false));
         }
 
@@ -101,7 +102,7 @@ namespace DNA.Tests
             Assert.Equal(1, widget.ID);
             widget.Name = "renamed";
             Assert.Equal(1L, SQL.ExecuteData(con => con.Upsert(widget)));
-            Assert.Equal(5L, SQL.ExecuteData(con => con.Upsert(new List<Widget> { new Widget { Name = "b" }, new Widget { Name = "c" } })));
+            Assert.Equal(2L, SQL.ExecuteData(con => con.Upsert(new List<Widget> { new Widget { Name = "b" }, new Widget { Name = "c" } })));
             Assert.Equal(2L, SQL.ExecuteData(con => con.Upsert(new List<Widget> { widget, widget })));
             Assert.Equal(0L, SQL.ExecuteData(con => con.Upsert((Widget)null) + con.Upsert((List<Widget>)null)));
 

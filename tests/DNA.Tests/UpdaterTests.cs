@@ -111,9 +111,32 @@ namespace DNA.Tests
             }
         }
 
+        [Fact]
+        public void TheUpdaterWindowReportsAFailedDownloadAndCloses()
+        {
+            using (var server = new UpdateServer("Example.zip") { ServeTimes = 0, LastModified = DateTime.Now.AddDays(1) })
+            {
+                var dir = TestEnv.CopyExample(UpdaterConfig(server));
+                Assert.Equal(0, TestEnv.RunExample(dir, ""));
+                Assert.Equal(1, server.Gets);
+                Assert.Contains("Update failed: The remote server returned an error: (404)", TestEnv.ExampleLog(dir));
+            }
+        }
+
+        [Fact]
+        public void SevenZipUpdatesAreExtracted()
+        {
+            var dir = TestEnv.Scratch();
+            var archive = Path.Combine(dir, "App.7z");
+            File.WriteAllBytes(archive, Convert.FromBase64String("N3q8ryccAAQGeN+xCQAAAAAAAABiAAAAAAAAAF+ivjsBAARuZXdlcgABBAYAAQkJAAcLAQABISEBAAwFAAgKASfI5xsAAAUBGQwAAAAAAAAAAAAAAAARFwBtAGEAcgBrAGUAcgAuAHQAeAB0AAAAGQQAAAAAFAoBAFla7kBzi90BFQYBACCApIEAAA=="));
+            Assert.True(SimpleUpdater.Extract(archive, Path.Combine(dir, "out")));
+            Assert.Equal("newer", File.ReadAllText(Path.Combine(dir, "out", "marker.txt")));
+        }
+
         /// <summary>
         /// Writes Updating.exe, a host whose Main is "if (SetupWinformsArgs(args))
-        /// SimpleUpdater.UpdateSynchronous();", since the update acts on the running program.
+        /// SimpleUpdater.UpdateSynchronous();" on a UI thread, one with a WinForms synchronization
+        /// context, since the update acts on the running program.
         /// </summary>
         static void WriteSynchronousHost(string dir)
         {
@@ -122,6 +145,8 @@ namespace DNA.Tests
             var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), new[] { typeof(string[]) });
             var il = main.GetILGenerator();
             var end = il.DefineLabel();
+            il.Emit(OpCodes.Newobj, typeof(System.Windows.Forms.WindowsFormsSynchronizationContext).GetConstructor(Type.EmptyTypes));
+            il.Emit(OpCodes.Call, typeof(SynchronizationContext).GetMethod("SetSynchronizationContext"));
             il.Emit(OpCodes.Ldarg_0);
             il.Emit(OpCodes.Ldc_I4_1);
             il.Emit(OpCodes.Call, typeof(CommandLineProcessor).GetMethod("SetupWinformsArgs"));
