@@ -148,8 +148,6 @@ namespace DNA.Forms
                 var propMinWidth = fieldAttribute?.MinWidth > 0 ? fieldAttribute.MinWidth : (int?)null;
                 var propMaxWidth = fieldAttribute?.MaxWidth > 0 ? fieldAttribute.MaxWidth : (int?)null;
 
-                var attr = field.Value.ValueType.GetCustomAttributes(typeof(ConfigEditorAttribute), true).FirstOrDefault() as ConfigEditorAttribute;
-
                 Control label = new Label() { Text = field.Key, AutoSize = false };
                 Control input = null;
                 var type = field.Value.ValueType;
@@ -210,20 +208,18 @@ namespace DNA.Forms
                             //if there is no object, we need to create it
 
 
-                            var nv = Activator.CreateInstance(type);
-                            var fieldinCOnfig = Obj.GetType().GetField(field.Key);
-                            var underlyingType1 = Nullable.GetUnderlyingType(valueObjectMapped.ValueType) ?? valueObjectMapped.ValueType;
+                            var newValue = Activator.CreateInstance(type);
+                            var fieldInConfig = Obj.GetType().GetField(field.Key);
+                            var underlyingType = Nullable.GetUnderlyingType(valueObjectMapped.ValueType) ?? valueObjectMapped.ValueType;
 
-                            var safeVal = nv == null ? null : Convert.ChangeType(nv, underlyingType1);
+                            var safeVal = newValue == null ? null : Convert.ChangeType(newValue, underlyingType);
 
-                            fieldinCOnfig.SetValue(Obj, safeVal);
+                            fieldInConfig.SetValue(Obj, safeVal);
                             storeBack?.Invoke();
-                            value = nv;
+                            value = newValue;
                         }
 
                         var info = value ?? Activator.CreateInstance(type);
-
-                        var argType = info.GetType().GetGenericArguments()[0];
 
                         ParseObject(info, split.Panel1, split.Panel2, true);
 
@@ -275,15 +271,15 @@ namespace DNA.Forms
                             //if there is no object, we need to create it
 
 
-                            var nv = Activator.CreateInstance(type);
-                            var fieldinCOnfig = Obj.GetType().GetField(field.Key);
-                            var underlyingType1 = Nullable.GetUnderlyingType(valueObjectMapped.ValueType) ?? valueObjectMapped.ValueType;
+                            var newValue = Activator.CreateInstance(type);
+                            var fieldInConfig = Obj.GetType().GetField(field.Key);
+                            var underlyingType = Nullable.GetUnderlyingType(valueObjectMapped.ValueType) ?? valueObjectMapped.ValueType;
 
-                            var safeVal = nv == null ? null : Convert.ChangeType(nv, underlyingType1);
+                            var safeVal = newValue == null ? null : Convert.ChangeType(newValue, underlyingType);
 
-                            fieldinCOnfig.SetValue(Obj, safeVal);
+                            fieldInConfig.SetValue(Obj, safeVal);
                             storeBack?.Invoke();
-                            value = nv;
+                            value = newValue;
                         }
 
                         var info = value ?? Activator.CreateInstance(type);
@@ -376,15 +372,15 @@ namespace DNA.Forms
                 del.Method.Invoke(del.Target, eventParams);
             }
         }
-        public void ResizeInputs(List<Control> labels, int leftSide = 0)
+        public void ResizeInputs(List<Control> inputs, int leftSide = 0)
         {
-            var maxX = labels.Max(o => TextRenderer.MeasureText(o.Text, o.Font).Width);
-            foreach (var l in labels)
+            var maxX = inputs.Max(o => TextRenderer.MeasureText(o.Text, o.Font).Width);
+            foreach (var input in inputs)
             {
                 // Buttons and check boxes are widened to the widest text among all inputs; text
                 // boxes keep their width.
-                if (!(l is TextBox)) l.Width = maxX;
-                l.Left = leftSide;
+                if (!(input is TextBox)) input.Width = maxX;
+                input.Left = leftSide;
             }
         }
         public int ResizeLabels(List<Label> labels)
@@ -395,15 +391,13 @@ namespace DNA.Forms
 
             // All labels share Left 10 and the same width, so the first label's Right applies to
             // all of them; it is 0 when the list is empty.
-            var ret = labels.FirstOrDefault()?.Right ?? 0;
-            return ret;
+            return labels.FirstOrDefault()?.Right ?? 0;
         }
         public static Dictionary<string, ObjectMapping> GetFields(object Obj)
         {
             // Properties are ignored. A public field hidden with new in a derived type is returned
             // twice and makes ToDictionary throw.
-            var fields = Obj.GetType().GetFields().Where(o => !o.IsStatic).ToDictionary(k => k.Name, v => new ObjectMapping(v, v.GetValue(Obj), v.FieldType));
-            return fields;
+            return Obj.GetType().GetFields().Where(o => !o.IsStatic).ToDictionary(k => k.Name, v => new ObjectMapping(v, v.GetValue(Obj), v.FieldType));
         }
         /// <summary>
         /// The background shows the outcome: yellow is null, green is parsed and stored, salmon
@@ -459,9 +453,9 @@ namespace DNA.Forms
         public void ResizePanel(Control leftPanel, bool recursive = false)
         {
             int right = 0;
-            foreach (var c in leftPanel.Controls)
+            foreach (Control c in leftPanel.Controls)
             {
-                if (right < (c as Control).Right) right = (c as Control).Right;
+                if (right < c.Right) right = c.Right;
 
             }
             leftPanel.Width = right;
@@ -536,12 +530,11 @@ namespace DNA.Forms
             this.EndControlUpdate();
         }
 
-        private void toolStripButton1_Click(object config, EventArgs e)
+        private void toolStripButton1_Click(object sender, EventArgs e)
         {
             if (this.OnSave != null)
 
             {
-                EventArgs a = new EventArgs();
                 // Handlers receive the edited Config as the sender.
                 OnSave(this.Config, e);
             }
