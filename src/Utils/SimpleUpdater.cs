@@ -22,7 +22,7 @@ namespace DNA.Utils
                 using (var response = request.GetResponse())
                 {
                     DateTime parsed;
-                    var isParsed = DateTime.TryParse(response.Headers["Last-Modified"], out parsed);
+                    DateTime.TryParse(response.Headers["Last-Modified"], out parsed);
 
                     Assembly currentAssembly = Assembly.GetCallingAssembly();
 
@@ -63,8 +63,7 @@ namespace DNA.Utils
             outputFile = Path.Combine(DownloaderSettings.Instance.TempPath, DownloaderSettings.Instance.Path.Split('\\', '/').Last());
             extracted = Path.Combine(DownloaderSettings.Instance.TempPath, "extracted");
 
-           var client =  GetFile(DownloaderSettings.Instance.Path, outputFile);
-            return client;
+            return GetFile(DownloaderSettings.Instance.Path, outputFile);
         }
         public static bool PostExtraction(string extracted)
         {
@@ -100,17 +99,17 @@ namespace DNA.Utils
                 WebClient client;
                 try { client = UpdatePrep(out file, out extracted); }
                 finally { System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
-                var tr = new System.Threading.Tasks.Task(() => { });
+                var completed = new System.Threading.Tasks.Task(() => { });
                 System.ComponentModel.AsyncCompletedEventArgs result = null;
                 client.DownloadFileCompleted += (object sender, System.ComponentModel.AsyncCompletedEventArgs e) =>
                             {
                                 result = e;
-                                tr.RunSynchronously();
+                                completed.RunSynchronously();
 
                             };
-                // A download that ended before the handler was attached never runs tr, so the
-                // wait also ends once the client is idle.
-                while (!tr.Wait(100) && client.IsBusy) { }
+                // A download that ended before the handler was attached never runs completed, so
+                // the wait also ends once the client is idle.
+                while (!completed.Wait(100) && client.IsBusy) { }
                 client.Dispose();
                 // A failed or cancelled download leaves a missing or partial archive, which does
                 // not extract either.
@@ -167,15 +166,14 @@ namespace DNA.Utils
                             {
                                 try
                                 {
-                                    var file_path = Path.GetFullPath(Path.Combine(output, entry.Key));
-                                    FileAttributes file_attributes = new FileInfo(file_path).Attributes;
+                                    var filePath = Path.GetFullPath(Path.Combine(output, entry.Key));
 
-                                    Directory.CreateDirectory(new FileInfo(file_path).Directory.ToString());
+                                    Directory.CreateDirectory(new FileInfo(filePath).Directory.ToString());
 
                                     if (!entry.IsDirectory)
                                     {
-                                        if (file_path.StartsWith(output, StringComparison.Ordinal))
-                                            entry.WriteToFile(file_path);
+                                        if (filePath.StartsWith(output, StringComparison.Ordinal))
+                                            entry.WriteToFile(filePath);
                                     }
                                 }
                                 catch (Exception e) { return false; }
