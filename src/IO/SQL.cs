@@ -203,16 +203,12 @@ namespace DNA.IO
         {
             // Each row comes back as a dynamic Dapper row, which Json.NET serializes as an object
             // keyed by column name.
-            var t = GetData<dynamic>(query, DBType);
-            var resultset = JsonConvert.SerializeObject(t, Formatting.Indented);
-            return resultset;
+            return JsonConvert.SerializeObject(GetData<dynamic>(query, DBType), Formatting.Indented);
         }
 
         public static string GetJSON(string query, string table, string DBType = "MSSQL")
         {
-            var t = GetData<dynamic>(query, table, DBType);
-            var resultset = JsonConvert.SerializeObject(t, Formatting.Indented);
-            return resultset;
+            return JsonConvert.SerializeObject(GetData<dynamic>(query, table, DBType), Formatting.Indented);
         }
 
         private static Dictionary<JTokenType, string> TokenConversion = new Dictionary<JTokenType, string>
@@ -246,23 +242,23 @@ namespace DNA.IO
         {
             // A null table selects the Oracle overload, the one the overload without a table uses.
             string json = table == null ? GetJSON(query, DBType) : GetJSON(query, table, DBType);
-            List<JObject> test = JsonConvert.DeserializeObject<List<JObject>>(json);
+            List<JObject> rows = JsonConvert.DeserializeObject<List<JObject>>(json);
 
             Dictionary<string, string> cSharpProperties = new Dictionary<string, string>();
             HashSet<string> typedFromNull = new HashSet<string>();
             // Every row is examined so that a column that is null in one row can still be typed
             // from another; otherwise the first row seen for a column decides its type.
-            for (int i = 0; i < test.Count; i++)
+            for (int i = 0; i < rows.Count; i++)
             {
-                foreach (JToken child in test[i].Children())
+                foreach (JToken child in rows[i].Children())
                 {
-                    string path = child.Path.ToString();
+                    string path = child.Path;
                     // Each child of a row object is a property, and path is its column name; a
                     // null value gives JTokenType.Null and maps the property to object.
-                    JValue typeFull = test[i].Value<JValue>(path);
+                    JValue value = rows[i].Value<JValue>(path);
                     // For example a column ID holding 5 with accessors produces "public int ID {
                     // get; set; }".
-                    var prop = $"public {TokenConversion[typeFull.Type]} {path}{(acessors ? " { get; set; }" : ";")}";
+                    var prop = $"public {TokenConversion[value.Type]} {path}{(acessors ? " { get; set; }" : ";")}";
                     if (cSharpProperties.ContainsKey(path) && !typedFromNull.Remove(path))
                     {
                         // A later row with a different type for the same column only logs a
@@ -273,7 +269,7 @@ namespace DNA.IO
                     else
                     {
                         cSharpProperties[path] = prop;
-                        if (typeFull.Type == JTokenType.Null) typedFromNull.Add(path);
+                        if (value.Type == JTokenType.Null) typedFromNull.Add(path);
                     }
 
                 }
@@ -281,10 +277,9 @@ namespace DNA.IO
 
             // An empty result set produces a class with no properties.
             List<string> lines = new List<string>() { $"public class {className}", "{" };
-            lines.AddRange(cSharpProperties.Values.Select(o => $"\t{o}").ToList());
+            lines.AddRange(cSharpProperties.Values.Select(o => $"\t{o}"));
             lines.Add("}");
-            var newSet = string.Join("\n", lines);
-            return newSet;
+            return string.Join("\n", lines);
         }
 
     }
