@@ -23,7 +23,6 @@ namespace DNA.Utils {
                 for (int i = 1; i < aliases.Count; i++) {
                     str.Add($"\t{aliases[i]}\n");
                 }
-                str.Add(string.Format("", Array.Empty<object>()));
                 return String.Join("", str);
             } else
                 return "";
@@ -36,13 +35,13 @@ namespace DNA.Utils {
         public CommandLineArgument(string longLinuxArgument, Action<Object> action, bool showLong = true, bool generateShort = true, bool generateWindows = false) {
             this.action = action;
             if (generateShort) {
-                string trunc = longLinuxArgument.TrimStart(new char[] { '-' }).Substring(0, 1);
+                string trunc = longLinuxArgument.TrimStart('-').Substring(0, 1);
                 // This reads CommandLineProcessor.Commands, so the outcome depends on which
                 // commands were registered before this one.
-                var s = CommandLineProcessor.Commands.SelectMany(o => o.aliases);
-                if (s.Contains($"-{trunc}")) {
+                var takenAliases = CommandLineProcessor.Commands.SelectMany(o => o.aliases);
+                if (takenAliases.Contains($"-{trunc}")) {
                     trunc = trunc.ToUpper();
-                    if (!s.Contains($"-{trunc}")) {
+                    if (!takenAliases.Contains($"-{trunc}")) {
                         aliases.Add($"-{trunc}");
                     }
                 } else {
@@ -54,7 +53,7 @@ namespace DNA.Utils {
             }
             if (generateWindows) {
                 // "--level" becomes "/level".
-                aliases.Add($"/{longLinuxArgument.TrimStart(new char[] { '-' })}");
+                aliases.Add($"/{longLinuxArgument.TrimStart('-')}");
             }
         }
 
