@@ -61,7 +61,7 @@ namespace DefLogs {
         }
 
         public static string logFilePath = null;
-        public static string assemblyFileName = Assembly.GetExecutingAssembly().GetName().Name.ToString();
+        public static string assemblyFileName = Assembly.GetExecutingAssembly().GetName().Name;
         static string _logFileFormat = null;
         public static string logFileFormat {
             get {
@@ -178,7 +178,6 @@ namespace DefLogs {
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static string GetLogFileName(String log = null) {
-            String output;
             // The path is resolved once and cached. Changing LogFileDirectory afterwards has no
             // effect on it.
             if(logFilePath == null) {
@@ -200,8 +199,7 @@ namespace DefLogs {
             // Example: origin "Default" on 5 March 2024 gives
             // "<logFilePath>\Svc_Default_05_03_2024.log". The file name is worked out again for
             // every batch, so logging rolls over to a new file at midnight.
-            output = $@"{logFilePath}\{string.Format(logFileFormat, log, DateTime.Now.ToString("dd_MM_yyyy"))}";
-            return output;
+            return $@"{logFilePath}\{string.Format(logFileFormat, log, DateTime.Now.ToString("dd_MM_yyyy"))}";
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static void RegisterName(String logname = "Default", [System.Runtime.CompilerServices.CallerFilePath] string file = "") {
@@ -310,9 +308,7 @@ namespace DefLogs {
         }
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static string QuakePrint(string message, ConsoleColor original = ConsoleColor.White, bool write = true, String prefix = null) {
-            // Non-short-circuit & is used, but both operands are plain bools, so the result is the
-            // same as &&.
-            if(prefix != null & write) {
+            if(prefix != null && write) {
                 Console.Write("[{0}] ", prefix);
             }
             List<String> rawString = new List<string>();
