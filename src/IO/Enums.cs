@@ -1,6 +1,3 @@
-using System.Security.Policy;
-using System.Text.RegularExpressions;
-
 namespace DNA.IO
 {
     // 

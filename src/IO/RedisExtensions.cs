@@ -94,7 +94,7 @@ namespace DNA.IO
             isSortedSet = true;
             // Each RedisValue is boxed as object, so callers get RedisValue items rather than
             // strings or byte arrays.
-            return sortresult.Select(f => { object va = f; return va; }).ToList();
+            return sortresult.Select(f => (object)f).ToList();
         }
 
         public static byte[] ReadFully(System.IO.Stream input)

@@ -55,8 +55,7 @@ namespace DNA.Utils
         {
             get
             {
-                DateTime Now = DateTime.Now;
-                return (m_dueTime - Now).TotalMilliseconds;
+                return (m_dueTime - DateTime.Now).TotalMilliseconds;
             }
 
         }

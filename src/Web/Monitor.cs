@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Drawing.Imaging;
 
 namespace DNA.Web {
     /// <summary>
