@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using Dapper;
 using Dapper.Contrib.Extensions;
 
 namespace DNA.Utils {

@@ -1,4 +1,3 @@
-using DefLogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;
